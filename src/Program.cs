@@ -1,4 +1,3 @@
-using abeutil;
 using Microsoft.Win32;
 using System;
 using System.Linq;

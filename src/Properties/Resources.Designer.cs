@@ -1,0 +1,27 @@
+namespace JalbeRa.Properties
+{
+    /// <summary>
+    /// The images of Properties/Resources.resx.
+    /// </summary>
+    internal class Resources
+    {
+        private static global::System.Resources.ResourceManager resourceMan;
+
+        internal static global::System.Resources.ResourceManager ResourceManager
+        {
+            get
+            {
+                if (resourceMan == null)
+                {
+                    resourceMan = new global::System.Resources.ResourceManager("JalbeRa.Properties.Resources", typeof(Resources).Assembly);
+                }
+                return resourceMan;
+            }
+        }
+
+        internal static global::System.Drawing.Bitmap HelpIcon
+        {
+            get { return (global::System.Drawing.Bitmap)ResourceManager.GetObject("HelpIcon"); }
+        }
+    }
+}
