@@ -431,6 +431,10 @@ namespace JalbeRa
                     SQLCommandD.ExecuteNonQuery();
                     SQLTransacction.Commit();
                 }
+                else
+                {
+                    SQLTransacction.Commit();
+                }
 
             }
             catch (Exception restoreFile2db)

@@ -205,7 +205,7 @@ namespace JalbeRa.AppCode
         public string RecoverDatumBlob(string pBlobID, string pInUse)
         {
             Instruction = string.Empty;
-            Instruction = "SELECT      " + replaceSymbols4Backup(" Datum ");
+            Instruction = "SELECT      Datum ";
             Instruction += "FROM dbo.tblZDatumBlob170 WITH (NOLOCK) ";
             Instruction += "WHERE BlobID = " + pBlobID.Trim() + " ";
             Instruction += "  AND InUse = " + pInUse.Trim();
@@ -272,13 +272,7 @@ namespace JalbeRa.AppCode
             Instruction = "INSERT INTO dbo.DisplayNameToOid(OID, DisplayName) ";
             Instruction += "VALUES ( ";
             Instruction += ArraySeparator[0] + ", ";
-            if (ArraySeparator[1].Trim().Contains(LineFeedReplace.Trim()))
-            {
-                Instruction += "'" + ArraySeparator[1].Replace("'", "''").Replace(LineFeedReplace.Trim(), "\n") + "' ";
-            }
-            else {
-                Instruction += "'" + ArraySeparator[1].Replace("'", "''") + "' ";
-            }
+            Instruction += "'" + replaceSymbols4Restore(ArraySeparator[1]) + "' ";
             Instruction += " ); \n";
 
             return Instruction;
@@ -297,7 +291,7 @@ namespace JalbeRa.AppCode
             Instruction = "INSERT INTO dbo.OidToClassNames(OID, ClassName) ";
             Instruction += "VALUES ( ";
             Instruction += ArraySeparator[0] + ", ";
-            Instruction += "'" + ArraySeparator[1].Replace("'", "''") + "' ";
+            Instruction += "'" + replaceSymbols4Restore(ArraySeparator[1]) + "' ";
             Instruction += " ); \n";
 
             return Instruction;
@@ -344,11 +338,11 @@ namespace JalbeRa.AppCode
             {
                 if (ArraySeparator[4].Trim() != "Null")
                 {
-                    Instruction += "'" + ArraySeparator[4].Replace("'", "''").Replace(LineFeedReplace.Trim(), "\n") + "', ";
+                    Instruction += "'" + replaceSymbols4Restore(ArraySeparator[4]) + "', ";
                 }
                 else
                 {
-                    Instruction += "'" + ArraySeparator[4].Replace("'", "''") + "', ";
+                    Instruction += "Null, ";
                 }
                 Instruction += ArraySeparator[5];
             }
