@@ -102,7 +102,7 @@ namespace JalbeRa.Tests
 
         /// <summary>
         /// Rows for every rule a restore rests on: apostrophes and line breaks in every text column, a
-        /// NULL DatumB, blobs with the bytes 10, 13 and 39, more rows than InsertionLines (100) and, in
+        /// NULL DatumB, blobs with the bytes 10, 13 and 39 (one of them longer than a packet), more rows than InsertionLines (100) and, in
         /// tblZAttributes130, an exact multiple of it.
         /// </summary>
         public void Seed(string ws)
@@ -136,7 +136,9 @@ namespace JalbeRa.Tests
                 }
                 for (int i = 1; i <= 3; i++)
                 {
-                    Insert("INSERT INTO tblZDatumBlob170(BlobID, InUse, Datum) VALUES (@p0, @p1, @p2)", i, 1, new byte[] { 10, 13, 39, 0, (byte)i, 255 });
+                    byte[] blob = new byte[i == 3 ? 20000 : 6];
+                    new byte[] { 10, 13, 39, 0, (byte)i, 255 }.CopyTo(blob, 0);
+                    Insert("INSERT INTO tblZDatumBlob170(BlobID, InUse, Datum) VALUES (@p0, @p1, @p2)", i, 1, blob);
                 }
                 transaction.Commit();
             }
