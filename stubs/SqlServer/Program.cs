@@ -119,6 +119,13 @@ class Session
                             break;
                     }
                 }
+                catch (Exception ex) when (!(ex is IOException))
+                {
+                    var w = new TdsWriter();
+                    w.Error(50000, 16, ex.Message, Environment.MachineName);
+                    w.DoneToken(TdsWriter.Done, TdsWriter.DoneError, 0, 0);
+                    channel.Write(TdsChannel.Reply, w.ToArray());
+                }
                 finally { Busy = false; }
             }
         }
@@ -154,11 +161,12 @@ class Session
 
     bool Login7(byte[] p)
     {
-        string Field(int at) => Encoding.Unicode.GetString(p, BitConverter.ToUInt16(p, at), BitConverter.ToUInt16(p, at + 2) * 2);
+        byte[] Raw(int at) => p.AsSpan(BitConverter.ToUInt16(p, at), BitConverter.ToUInt16(p, at + 2) * 2).ToArray();
+        string Field(int at) => Encoding.Unicode.GetString(Raw(at));
         int packetSize = BitConverter.ToInt32(p, 8);
         Login = Field(40);
-        var scrambled = Encoding.Unicode.GetBytes(Field(44));
-        var clear = scrambled.Select(b => { b ^= 0xA5; return (byte)((b << 4) | (b >> 4)); }).ToArray();
+        // The password comes scrambled: each byte's halves swapped, then XOR 0xA5.
+        var clear = Raw(44).Select(b => { b ^= 0xA5; return (byte)((b << 4) | (b >> 4)); }).ToArray();
         string password = Encoding.Unicode.GetString(clear);
         string database = Field(68);
         var w = new TdsWriter();
@@ -283,7 +291,7 @@ class Session
             if (values.Any(v => v is byte[])) kind = ColumnKind.Binary;
             else if (values.Any(v => v is string)) kind = ColumnKind.Text;
             else if (values.Any(v => v is double)) kind = ColumnKind.Float;
-            else if (values.Count > 0) kind = ColumnKind.Int;
+            else if (values.Count > 0) kind = values.All(v => (long)v >= int.MinValue && (long)v <= int.MaxValue) ? ColumnKind.Int : ColumnKind.BigInt;
             else
             {
                 string declared = "";

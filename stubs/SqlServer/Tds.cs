@@ -215,7 +215,8 @@ class TdsWriter
             UShort(0x0001); // nullable
             switch (column.Kind)
             {
-                case ColumnKind.Int: Byte(0x26); Byte(8); break;
+                case ColumnKind.Int: Byte(0x26); Byte(4); break;
+                case ColumnKind.BigInt: Byte(0x26); Byte(8); break;
                 case ColumnKind.Float: Byte(0x6D); Byte(8); break;
                 case ColumnKind.Binary: Byte(0xA5); UShort(0xFFFF); break;
                 default: Byte(0xE7); UShort(0xFFFF); Bytes(Collation); break;
@@ -234,6 +235,9 @@ class TdsWriter
             switch (columns[i].Kind)
             {
                 case ColumnKind.Int:
+                    if (isNull) Byte(0); else { Byte(4); Int(Convert.ToInt32(value)); }
+                    break;
+                case ColumnKind.BigInt:
                     if (isNull) Byte(0); else { Byte(8); Long(Convert.ToInt64(value)); }
                     break;
                 case ColumnKind.Float:
@@ -258,7 +262,7 @@ class TdsWriter
     }
 }
 
-enum ColumnKind { Int, Float, Text, Binary }
+enum ColumnKind { Int, BigInt, Float, Text, Binary }
 
 class Column
 {
