@@ -121,10 +121,7 @@ class Session
                 }
                 catch (Exception ex) when (!(ex is IOException))
                 {
-                    var w = new TdsWriter();
-                    w.Error(50000, 16, ex.Message, Environment.MachineName);
-                    w.DoneToken(TdsWriter.Done, TdsWriter.DoneError, 0, 0);
-                    channel.Write(TdsChannel.Reply, w.ToArray());
+                    ReplyError(50000, 16, ex.Message, TdsWriter.Done);
                 }
                 finally { Busy = false; }
             }
@@ -172,9 +169,7 @@ class Session
         var w = new TdsWriter();
         if (Login != server.User || password != server.Password)
         {
-            w.Error(18456, 14, "Login failed for user '" + Login + "'.", Environment.MachineName);
-            w.DoneToken(TdsWriter.Done, TdsWriter.DoneError, 0, 0);
-            channel.Write(TdsChannel.Reply, w.ToArray());
+            ReplyError(18456, 14, "Login failed for user '" + Login + "'.", TdsWriter.Done);
             return false;
         }
         Database = database.Length > 0 ? database : "master";
@@ -216,10 +211,7 @@ class Session
         }
         if (procedure != "#10" && !procedure.Equals("sp_executesql", StringComparison.OrdinalIgnoreCase))
         {
-            var w = new TdsWriter();
-            w.Error(2812, 16, "Could not find stored procedure '" + procedure + "'.", Environment.MachineName);
-            w.DoneToken(TdsWriter.DoneProc, TdsWriter.DoneError, 0, 0);
-            channel.Write(TdsChannel.Reply, w.ToArray());
+            ReplyError(2812, 16, "Could not find stored procedure '" + procedure + "'.", TdsWriter.DoneProc);
             return;
         }
         // sp_executesql: the statement, the declaration of the parameters, then their values.
@@ -264,10 +256,18 @@ class Session
         catch (Exception ex) when (ex is SqliteException || ex is FormatException)
         {
             var (number, message) = SqlServerError(ex.Message);
-            w = new TdsWriter();
-            w.Error(number, 16, message, Environment.MachineName);
-            w.DoneToken(procedure ? TdsWriter.DoneProc : TdsWriter.Done, TdsWriter.DoneError, 0, 0);
+            ReplyError(number, 16, message, procedure ? TdsWriter.DoneProc : TdsWriter.Done);
+            return;
         }
+        channel.Write(TdsChannel.Reply, w.ToArray());
+    }
+
+    /// <summary>An ERROR token with SQL Server's number, then the closing DONE marked as failed.</summary>
+    void ReplyError(int number, byte severity, string message, byte doneToken)
+    {
+        var w = new TdsWriter();
+        w.Error(number, severity, message, Environment.MachineName);
+        w.DoneToken(doneToken, TdsWriter.DoneError, 0, 0);
         channel.Write(TdsChannel.Reply, w.ToArray());
     }
 
@@ -362,9 +362,7 @@ class Session
                 w.EnvChange((byte)(request == 7 ? 9 : 10), Array.Empty<byte>(), descriptor);
                 break;
             default:
-                w.Error(50000, 16, "The transaction request " + request + " is not served by this stand-in.", Environment.MachineName);
-                w.DoneToken(TdsWriter.Done, TdsWriter.DoneError, 0, 0);
-                channel.Write(TdsChannel.Reply, w.ToArray());
+                ReplyError(50000, 16, "The transaction request " + request + " is not served by this stand-in.", TdsWriter.Done);
                 return;
         }
         w.DoneToken(TdsWriter.Done, TdsWriter.DoneFinal, 0, 0);

@@ -114,8 +114,7 @@ class TdsReader
                     if (type == 0x6D) return length == 4 ? BitConverter.ToSingle(bytes) : BitConverter.ToDouble(bytes);
                     return length switch { 1 => (long)bytes[0], 2 => BitConverter.ToInt16(bytes), 4 => BitConverter.ToInt32(bytes), _ => BitConverter.ToInt64(bytes) };
                 }
-            case 0x30: return (long)Byte();
-            case 0x32: return (long)Byte();
+            case 0x30: case 0x32: return (long)Byte(); // INT1, BIT
             case 0x34: return (long)(short)UShort();
             case 0x38: return (long)Int();
             case 0x7F: return Long();

@@ -89,15 +89,21 @@ namespace JalbeRa.Tests
         public void Execute(string ws, string sql, params object[] values)
         {
             using (var connection = new SqlConnection(ConnectionString(ws)))
-            using (var command = new SqlCommand(sql, connection))
             {
-                for (int i = 0; i < values.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                }
                 connection.Open();
-                command.ExecuteNonQuery();
+                Command(sql, connection, null, values).ExecuteNonQuery();
             }
+        }
+
+        /// <summary>A command whose values stand in @p0, @p1 and so on.</summary>
+        static SqlCommand Command(string sql, SqlConnection connection, SqlTransaction transaction, object[] values)
+        {
+            var command = new SqlCommand(sql, connection, transaction);
+            for (int i = 0; i < values.Length; i++)
+            {
+                command.Parameters.AddWithValue("@p" + i, values[i]);
+            }
+            return command;
         }
 
         /// <summary>
@@ -111,15 +117,7 @@ namespace JalbeRa.Tests
             {
                 connection.Open();
                 SqlTransaction transaction = connection.BeginTransaction();
-                void Insert(string sql, params object[] values)
-                {
-                    var command = new SqlCommand(sql, connection, transaction);
-                    for (int i = 0; i < values.Length; i++)
-                    {
-                        command.Parameters.AddWithValue("@p" + i, values[i]);
-                    }
-                    command.ExecuteNonQuery();
-                }
+                void Insert(string sql, params object[] values) => Command(sql, connection, transaction, values).ExecuteNonQuery();
                 for (int i = 1; i <= 250; i++)
                 {
                     Insert("INSERT INTO DisplayNameToOid(OID, DisplayName) VALUES (@p0, @p1)", i, "Pump " + i + "'s name\nline two");
