@@ -236,16 +236,17 @@ namespace JalbeRa
             string whereBuilder = string.Empty;
             int errornumber = 0;
 
-            // In single mode the archive name is built from the workspace name and the workspace
-            // must be listed as active. In /all mode makeallBackup has already set finalPath, and
-            // every listed workspace is taken as active.
+            // In single mode a folder gets an archive name built from the workspace name, a path
+            // ending in the backup extension is kept as the file name, and the workspace must be
+            // listed as active. In /all mode makeallBackup has already set finalPath, and every
+            // listed workspace is taken as active.
             if (!all)
             {
                 if (finalPath.EndsWith(@"\"))
                 {
                     finalPath = finalPath + WorkspacetoBackup + ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim();
                 }
-                else
+                else if (!finalPath.EndsWith(ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim()))
                 {
                     finalPath = finalPath + @"\" + WorkspacetoBackup + ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim();
                 }

@@ -46,6 +46,23 @@ namespace JalbeRa.Tests
         }
 
         [Fact]
+        public void BackupToANamedFileWritesThatFile()
+        {
+            using (var place = new Workplace())
+            {
+                place.Seed("WS1");
+
+                place.Run("backup", "WS1", @"out\named.abebkp");
+
+                using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(place.Folder, "out", "named.abebkp")))
+                {
+                    Assert.Equal(new[] { "Binary1_1.bin", "Binary2_1.bin", "Binary3_1.bin", "DisplayNameToOid.txt", "OidToClassNames.txt",
+                        "tblZAttributes130.txt", "tblZDatumBlob170.txt", "tblZDatumOverflow130.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+                }
+            }
+        }
+
+        [Fact]
         public void BackupAllWritesOneArchivePerActiveWorkspace()
         {
             using (var place = new Workplace())
