@@ -45,7 +45,7 @@ namespace JalbeRa
             } 
 
             //Se verifica si el parametro 1 o el 2 es de la extension del backup
-            if (args[1].Contains(ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim()))
+            if (args[1].ToUpper().Contains(ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim().ToUpper()))
             {
                 BackupFileName = args[1];
                 pathtoRestore = args[2];
@@ -60,7 +60,7 @@ namespace JalbeRa
             //Se valida que el archivo a restaurar exista y sea .abebkp
             FileInfo backupFileCheck = new FileInfo(BackupFileName); 
 
-            if (backupFileCheck.Extension != ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim())
+            if (backupFileCheck.Extension.ToUpper() != ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim().ToUpper())
             {
                 Console.WriteLine("  The abebkp file is not correct");
                 Console.WriteLine("  The file must have the " + ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim() + " extension");
@@ -92,6 +92,7 @@ namespace JalbeRa
                 Environment.Exit(0);
             }
 
+            pathtoRestore = pathtoRestore.TrimEnd('\\');
             int PosPath = pathtoRestore.LastIndexOf("\\") + 1;
             WorkSpaceName = pathtoRestore.Substring(PosPath);
         }
@@ -159,7 +160,11 @@ namespace JalbeRa
                     {
                         pError = 1;
                         ErrorString = "Connection to DB with Broker.ini and Workspace.udl configuration failed.";
-                        Console.WriteLine(Message);
+                    }
+                    if (pError != 0)
+                    {
+                        Console.WriteLine("Error " + ErrorString);
+                        Environment.Exit(0);
                     }
                 }
 
@@ -321,6 +326,7 @@ namespace JalbeRa
                 ErrorString = " Error: Missing information to connect to Workspace database for writting restore information"
                         + Environment.NewLine
                         + "===============================================================================";
+                Console.WriteLine(ErrorString);
             }
         }
 
@@ -422,12 +428,14 @@ namespace JalbeRa
                 if (multipleLines.Trim().Length > 0)
                 {
                     SQLCommandD.CommandText = multipleLines;
+                    SQLCommandD.CommandTimeout = TimeOutSQLCommand;
                     SQLCommandD.ExecuteNonQuery();
                     SQLTransacction.Commit();
                 }
                 else if (line2update.Trim().Length > 0)
                 {
                     SQLCommandD.CommandText = line2update;
+                    SQLCommandD.CommandTimeout = TimeOutSQLCommand;
                     SQLCommandD.ExecuteNonQuery();
                     SQLTransacction.Commit();
                 }

@@ -79,9 +79,8 @@ namespace JalbeRa
 
             #region Control parameters
             // args[0] is the command verb ("backup"), so the help switch is looked for in args[1].
-            // This check runs before the count check, so a single-argument call throws instead of
-            // showing help.
-            if (args[1] == "/?")
+            // The verb alone shows the help too.
+            if (args.Count() < 2 || args[1] == "/?")
             {
                 helpBackup();
                 Environment.Exit(0);
@@ -147,6 +146,7 @@ namespace JalbeRa
                             catch (Exception ex)
                             {
                                 Console.WriteLine("Error trying to create the directory " + ex.Message);
+                                Environment.Exit(0);
                             }
                         }
                     }

@@ -132,9 +132,8 @@ namespace JalbeRa.AppCode
             string ImageName = String.Empty;
             string ImageReference = String.Empty;
             string newContent = String.Empty;
-            // This buffer is only a placeholder. GetOneBinaryValue replaces it when a value is
-            // found; if no value is found, the bytes from the previous row, or these 100 spaces,
-            // are written instead.
+            // This buffer is emptied for each row. GetOneBinaryValue replaces it when a value is
+            // found; if no value is found, the row's file is written empty.
             byte[] pBlobContent = Encoding.ASCII.GetBytes(new string(' ', 100));
             SQLSentences Sentence = new SQLSentences();
             DataBase DBHandler = new DataBase();
@@ -158,6 +157,7 @@ namespace JalbeRa.AppCode
 
                         // The result and message returned here are not checked, so a missing blob
                         // does not stop the loop.
+                        pBlobContent = new byte[0];
                         DBHandler.GetOneBinaryValue(ref SQLDBConnection, QueryBlob, ref pBlobContent, ref Message, ref index);
 
                         //Save the image file
@@ -174,8 +174,8 @@ namespace JalbeRa.AppCode
 
         /// <summary>
         /// Reads Workspace.udl in the selected workspace folder and builds a SQL Server login
-        /// string from it. It returns an empty string when the provider is not SQLOLEDB, when there
-        /// are too few tokens, or when the user field is FALSE.
+        /// string from it. It returns an empty string when the file can't be read, when the provider
+        /// is not SQLOLEDB, when there are too few tokens, or when the user field is FALSE.
         /// </summary>
         public string ReadSpecificConnectionAttributes(List<BrokerContent> pBrokerIniData, string pWorkspaceSelected)
         {
@@ -264,11 +264,10 @@ namespace JalbeRa.AppCode
 
                 }//End using
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                // On failure this returns a non-empty text rather than throwing. GetConnectionText
-                // will therefore pass this text on as if it were a connection string.
-                sConnectionString = "Exception found" + e;
+                // An unreadable file gives no connection, like a file with too few tokens.
+                sConnectionString = string.Empty;
             }//End catch
             return sConnectionString;
         }

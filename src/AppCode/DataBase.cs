@@ -10,7 +10,9 @@ namespace JalbeRa.AppCode
 {
     /// <summary>
     /// Thin wrappers over SqlClient. Each one opens the connection if needed, leaves it open
-    /// afterwards, and rethrows errors as plain exceptions that carry only the message.
+    /// afterwards, and rethrows errors as plain exceptions that carry only the message, except
+    /// OpenDBConnection, whose callers read a failure from pResult and pMessage to try another
+    /// connection.
     /// </summary>
     public class DataBase
     {
@@ -32,7 +34,6 @@ namespace JalbeRa.AppCode
             {
                 pResult = 1;
                 pMessage = ex.Message;
-                throw new Exception("Error to execute OpenDBConnection " + ex.Message);
             }
         }//End sub OpenDBConnection
 

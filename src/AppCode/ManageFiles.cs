@@ -177,6 +177,8 @@ namespace JalbeRa.AppCode
             }
             catch
             {
+                // A file that can't be copied stops the copy, and Copy shows the error.
+                throw;
             }            
         }
 

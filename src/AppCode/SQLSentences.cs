@@ -301,7 +301,7 @@ namespace JalbeRa.AppCode
         {
             string[] ArraySeparator = pValor.Split(Convert.ToChar(FieldSeparator.Trim()));
             Instruction = string.Empty;
-            if (ArraySeparator.Count() < 3 || !AreIntegers(ArraySeparator[0], ArraySeparator[2]))
+            if (ArraySeparator.Count() < 4 || !AreIntegers(ArraySeparator[0], ArraySeparator[2]))
             {
                 return "ErrorTransaction";
             }
@@ -325,12 +325,12 @@ namespace JalbeRa.AppCode
             {
                 if (ArraySeparator[4].Trim() != "Null")
                 {
-                    Instruction += "'" + ArraySeparator[4].Replace("'", "''").Replace(LineFeed.Trim(), "\n") + "', ";
+                    ArraySeparator[4] = replaceSymbols4Restore(ArraySeparator[4]);
+                    Instruction += "'" + ArraySeparator[4] + "', ";
                 }
                 else
                 {
-                    ArraySeparator[4] = replaceSymbols4Restore(ArraySeparator[4]);
-                    Instruction += "'" + ArraySeparator[4] + "', ";
+                    Instruction += "Null, ";
                 }
                 Instruction += "Null ";
             }

@@ -15,6 +15,7 @@ namespace JalbeRa.Tests
             {
                 Assert.Contains("JalbeRa.exe backup /?", place.Run("/?"));
                 Assert.Contains("/all \tBackup all the active WS", place.Run("backup", "/?"));
+                Assert.Contains("/all \tBackup all the active WS", place.Run("backup"));
                 Assert.Contains("Second parameter: \"Folder path to restore\"", place.Run("restore", "only.abebkp"));
             }
         }
@@ -25,13 +26,15 @@ namespace JalbeRa.Tests
             using (var place = new Workplace())
             {
                 place.Seed("WS1");
+                place.Execute("WS1", "INSERT INTO tblZDatumBlob170(BlobID, InUse, Datum) VALUES (4, 1, NULL)");
 
                 Assert.Contains("The Workspace Backup has successfully completed", place.Run("backup", "WS1", "out"));
 
                 using (ZipArchive archive = ZipFile.OpenRead(Path.Combine(place.Folder, "out", "WS1.abebkp")))
                 {
-                    Assert.Equal(new[] { "Binary1_1.bin", "Binary2_1.bin", "Binary3_1.bin", "DisplayNameToOid.txt", "OidToClassNames.txt",
+                    Assert.Equal(new[] { "Binary1_1.bin", "Binary2_1.bin", "Binary3_1.bin", "Binary4_1.bin", "DisplayNameToOid.txt", "OidToClassNames.txt",
                         "tblZAttributes130.txt", "tblZDatumBlob170.txt", "tblZDatumOverflow130.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
+                    Assert.Equal(0, archive.GetEntry("Binary4_1.bin").Length);
                     using (var reader = new StreamReader(archive.GetEntry("tblZAttributes130.txt").Open()))
                     {
                         string[] lines = reader.ReadToEnd().Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
@@ -59,6 +62,22 @@ namespace JalbeRa.Tests
                     Assert.Equal(new[] { "Binary1_1.bin", "Binary2_1.bin", "Binary3_1.bin", "DisplayNameToOid.txt", "OidToClassNames.txt",
                         "tblZAttributes130.txt", "tblZDatumBlob170.txt", "tblZDatumOverflow130.txt" }, archive.Entries.Select(e => e.FullName).OrderBy(n => n));
                 }
+            }
+        }
+
+        [Fact]
+        public void BackupTakesTheWorkspaceUdlConnectionWhenTheBrokerLoginFails()
+        {
+            using (var place = new Workplace())
+            {
+                place.WriteBroker("127.0.0.1," + place.Port, Workplace.User, "wrong");
+                File.WriteAllText(Path.Combine(place.Folder, "Workspaces", "WS1", "Workspace.udl"), "Provider=SQLOLEDB.1;Data Source=127.0.0.1," + place.Port +
+                    ";Initial Catalog=WS1;User ID=" + Workplace.User + ";Password=" + Workplace.Password + ";Persist Security Info=True\n");
+
+                string output = place.Run("backup", "WS1", "out");
+
+                Assert.Contains("Retrying with Workspace.udl configuration", output);
+                Assert.Contains("The Workspace Backup has successfully completed", output);
             }
         }
 

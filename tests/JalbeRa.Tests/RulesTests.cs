@@ -69,7 +69,7 @@ namespace JalbeRa.Tests
         }
 
         [Fact]
-        public void ReadSpecificConnectionAttributesIsEmptyForOtherProvidersShortLinesAndUserFalse()
+        public void ReadSpecificConnectionAttributesIsEmptyForOtherProvidersShortLinesUserFalseAndNoFile()
         {
             using (var place = new Workplace(false))
             {
@@ -87,6 +87,8 @@ namespace JalbeRa.Tests
                     File.WriteAllText(udl, line);
                     Assert.Equal("", control.ReadSpecificConnectionAttributes(broker, "WS1"));
                 }
+                File.Delete(udl);
+                Assert.Equal("", control.ReadSpecificConnectionAttributes(broker, "WS1"));
             }
         }
 
