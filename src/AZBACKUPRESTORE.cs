@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 
 namespace JalbeRa
@@ -88,7 +89,7 @@ namespace JalbeRa
                     // Forms are compared by Name, so only forms named like this screen are left
                     // open. Any exception raised while closing them is ignored, and the finally
                     // block still ends the application.
-                    foreach (Form frm in Application.OpenForms)
+                    foreach (Form frm in Application.OpenForms.Cast<Form>().ToList())
                     {
                         if (frm.Name != this.Name)
                         {
@@ -104,13 +105,13 @@ namespace JalbeRa
                 finally
                 {
                     // ExitThread stops this thread's running message loop, and Exit is used when
-                    // no loop is running.
+                    // no loop is running, unless this close comes from Exit itself.
                     if (Application.MessageLoop)
                     {
                         // WinForms app
                         Application.ExitThread();
                     }
-                    else
+                    else if (e.CloseReason != CloseReason.ApplicationExitCall)
                     {
                         // Console / non-WinForms application
                         Application.Exit();

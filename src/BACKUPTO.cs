@@ -64,11 +64,17 @@ namespace JalbeRa
             ABizObjects.Show();
         }
         /// <summary>
-        /// Closing this form by any route always reopens the previous wizard step.
+        /// The user closing this step reopens the previous wizard step; this form is hidden, not
+        /// closed, because FormClosed exits the application. Other closes go through as usual.
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            MovePrevious();
+            if (e.CloseReason == CloseReason.UserClosing && Visible)
+            {
+                e.Cancel = true;
+                MovePrevious();
+            }
+            base.OnFormClosing(e);
         }
 
         private void BACKUPPREVIOUS_Click(object sender, EventArgs e)
@@ -98,6 +104,7 @@ namespace JalbeRa
                 BackupFile.Text = SaveDialog.FileName.ToString();
                 BACKUPRESTORENEXT.Enabled = true;
             }
+            SaveDialog.Dispose();
         }
 
         private void BACKUPRESTORENEXT_Click(object sender, EventArgs e)
@@ -116,8 +123,7 @@ namespace JalbeRa
                 return;
             }
 
-            // Hide rather than Close: closing runs OnFormClosing, which reopens the previous step,
-            // and FormClosed, which exits the application.
+            // Hide rather than Close: closing runs FormClosed, which exits the application.
             this.Hide();
             Backup BackupRestoreFiles = new Backup(WorkspaceSelected, BackupFilePath);
             BackupRestoreFiles.Show();

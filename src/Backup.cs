@@ -85,9 +85,8 @@ namespace JalbeRa
             int processorCount = Environment.ProcessorCount;
             if (processorCount > 2)
             {
-                // The mask is parsed as Int32, so this holds only while ProcessorCount is at most
-                // 31.
-                result = Convert.ToInt32("1" + new string('0', processorCount - 1), 2);
+                // The mask is parsed as Int64, so it holds up to 64 processors.
+                result = Convert.ToInt64("1" + new string('0', processorCount - 1), 2);
             }
             return result;
         }
@@ -113,14 +112,14 @@ namespace JalbeRa
             this.EXECUTERESTORE.Enabled = false;
             try
             {
-                // If reading Broker.ini throws, Application.Exit does not leave this handler, so
-                // the steps below still run with whatever brokerContents holds.
+                // If reading Broker.ini throws, the application exits and this handler stops.
                 controlBackup.ReadBrokerIni(ref brokerContents);
             }
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message);
                 Application.Exit();
+                return;
             }
             controlBackup.workSpacePathsString(brokerContents, workspaceEnvironment);
             resultsentence = controlBackup.GetConnectionText(brokerContents, this.WorkspaceSelected);

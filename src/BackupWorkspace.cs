@@ -91,9 +91,9 @@ namespace JalbeRa
                 {
                     MessageBox.Show("Error: No workspaces found in the Workspace.lst file. Make sure there is a valid workspace reference to continue.", this.ConfigurationParameters.EnvironmentParameter("HeaderQuestionRestore").Trim(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     // With an empty list, this reopens the first screen and then asks the
-                    // application to exit.
+                    // application to exit, which also closes and disposes this form once it is
+                    // shown.
                     this.MovePrevious();
-                    this.Dispose();
                     Application.Exit();
                 }
             }
@@ -120,12 +120,18 @@ namespace JalbeRa
         }
 
         /// <summary>
-        /// Every close, including the title bar button, reopens the first screen. e.Cancel is not
-        /// set, so this form still closes.
+        /// The user closing this step, with the title bar button too, reopens the first screen;
+        /// this form is hidden, not closed, because FormClosed exits the application. Other closes
+        /// go through as usual.
         /// </summary>
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            this.MovePrevious();
+            if (e.CloseReason == CloseReason.UserClosing && this.Visible)
+            {
+                e.Cancel = true;
+                this.MovePrevious();
+            }
+            base.OnFormClosing(e);
         }
 
         private void BACKUPRESTORENEXT_Click(object sender, EventArgs e)

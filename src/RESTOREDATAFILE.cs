@@ -62,6 +62,7 @@ namespace JalbeRa
                 BackupFile.Text = openFileDialog.FileName.ToString();
                 BACKUPRESTORENEXT.Enabled = true;
             }
+            openFileDialog.Dispose();
         }
         private void MovePrevious()
         {
@@ -101,9 +102,8 @@ namespace JalbeRa
         private void BACKUPRESTORENEXT_Click(object sender, EventArgs e)
         {
             // GetExtension returns the extension with its leading dot, so BackupFileExtension must
-            // hold the dot too; the comparison is case-sensitive, so a file whose extension
-            // differs only in case is rejected.
-            if(BackupFileExtension != Path.GetExtension(BackupFile.Text)) 
+            // hold the dot too; letter case is not compared.
+            if(BackupFileExtension.ToUpper() != Path.GetExtension(BackupFile.Text).ToUpper()) 
             { 
                 MessageBox.Show("Please select one Backup File", "Error");
                 return;

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Data;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.IO.Compression;
 using System.Threading;
@@ -76,8 +77,10 @@ namespace JalbeRa
             {
                 RestoreOperations.ReadBrokerIni(ref BrokerIniContent);
             }
-            catch
+            catch (Exception ex)
             {
+                this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "Error " + ex.Message + Environment.NewLine + "===============================================================================";
+                return;
             }
 
             ConnectionText = RestoreOperations.GetConnectionText(BrokerIniContent, WorkSpaceName);
@@ -184,7 +187,7 @@ namespace JalbeRa
             if( NumberOfCores > 2)
             {
                 //2^(NumberOfCores - 1)
-                BinString = Convert.ToInt32("1" + new String('0', NumberOfCores - 1), 2);
+                BinString = Convert.ToInt64("1" + new String('0', NumberOfCores - 1), 2);
                 
             }
             return BinString;
@@ -460,12 +463,14 @@ namespace JalbeRa
                 if (CompleteSQL.Trim().Length > 0)
                 {
                     Command.CommandText = CompleteSQL;
+                    Command.CommandTimeout = TransactionWait;
                     Command.ExecuteNonQuery();
                     transaction.Commit();
                 }
                 else if (QueryString.Trim().Length > 0)
                 {
                     Command.CommandText = QueryString;
+                    Command.CommandTimeout = TransactionWait;
                     Command.ExecuteNonQuery();
                     transaction.Commit();
                 }
@@ -568,7 +573,7 @@ namespace JalbeRa
 		{
             try
             {
-                foreach (Form Frm in System.Windows.Forms.Application.OpenForms)
+                foreach (Form Frm in System.Windows.Forms.Application.OpenForms.Cast<Form>().ToList())
                 {
 
                     if (!Frm.Name.Equals(this.Name))

@@ -52,6 +52,12 @@ namespace JalbeRa.Tests
                 Click(backup, "RESTOREPREVIOUS");
                 Assert.False(backup.Visible);
                 Assert.Equal(proposed, Get<TextBox>(Step<BACKUPTO>(), "BackupFile").Text);
+
+                // Closing a step goes back one step and leaves the wizard running.
+                Step<BACKUPTO>().Close();
+                Assert.Equal("WS1", Get<ComboBox>(Step<BackupWorkspace>(), "WORKSPACESELECTION").Text);
+                Step<BackupWorkspace>().Close();
+                Assert.True(Get<RadioButton>(Step<AZBACKUPRESTORE>(), "BackupRadioButton").Checked);
             }
         }
 
