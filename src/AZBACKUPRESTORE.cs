@@ -66,15 +66,15 @@ namespace JalbeRa
             this.Hide();
             if (this.RestoreRadioButton.Checked)
             {
-                RESTOREDATA xfooRestore = new RESTOREDATA("", "");
-                xfooRestore.Show();
+                RESTOREDATA restoreData = new RESTOREDATA("", "");
+                restoreData.Show();
             }
             else
             {
                 // The empty name leaves the workspace list selecting by WorkspaceIndex, which is 0
                 // unless it was set earlier.
-                BackupWorkspace xfoBkup = new BackupWorkspace("");
-                xfoBkup.Show();
+                BackupWorkspace backupWorkspace = new BackupWorkspace("");
+                backupWorkspace.Show();
             }
 
         }

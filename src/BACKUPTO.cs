@@ -60,8 +60,8 @@ namespace JalbeRa
         private void MovePrevious()
         {
             this.Hide();
-            BackupWorkspace ABizObjects = new BackupWorkspace(WorkspaceSelected);
-            ABizObjects.Show();
+            BackupWorkspace backupWorkspace = new BackupWorkspace(WorkspaceSelected);
+            backupWorkspace.Show();
         }
         /// <summary>
         /// The user closing this step reopens the previous wizard step; this form is hidden, not
@@ -125,8 +125,8 @@ namespace JalbeRa
 
             // Hide rather than Close: closing runs FormClosed, which exits the application.
             this.Hide();
-            Backup BackupRestoreFiles = new Backup(WorkspaceSelected, BackupFilePath);
-            BackupRestoreFiles.Show();
+            Backup backup = new Backup(WorkspaceSelected, BackupFilePath);
+            backup.Show();
         }
         /// <summary>
         /// Closing this form ends the whole application; any exception from the exit is ignored.

@@ -95,13 +95,13 @@ namespace JalbeRa
         {
             int lerror = 0;
             string errormessage = string.Empty;
-            string resultsentence = string.Empty;
+            string connectionText = string.Empty;
             DataTable dataTable = new DataTable();
             string sentence = string.Empty;
             string txtVersion = string.Empty;
-            List<string> list = new List<string>();
+            List<string> filesToZip = new List<string>();
             DataBase dataBase = new DataBase();
-            SQLSentences sQLSentences = new SQLSentences();
+            SQLSentences sqlSentences = new SQLSentences();
             ControlBackup controlBackup = new ControlBackup();
             List<BrokerContent> brokerContents = new List<BrokerContent>();
             string folderPath = ConfigurationParameters.EnvironmentParameter("TemporaryBackupPath").Trim();
@@ -122,10 +122,10 @@ namespace JalbeRa
                 return;
             }
             controlBackup.workSpacePathsString(brokerContents, workspaceEnvironment);
-            resultsentence = controlBackup.GetConnectionText(brokerContents, this.WorkspaceSelected);
-            if (resultsentence != string.Empty)
+            connectionText = controlBackup.GetConnectionText(brokerContents, this.WorkspaceSelected);
+            if (connectionText != string.Empty)
             {
-                SqlConnection conn = new SqlConnection(resultsentence);
+                SqlConnection conn = new SqlConnection(connectionText);
                 dataBase.OpenDBConnection(ref conn, ref errormessage, ref lerror);
                 if (lerror != 0)
                 {
@@ -135,10 +135,10 @@ namespace JalbeRa
                     base.Refresh();
                     // Fallback attempt: the same connection object is reused with the
                     // Workspace.udl attributes.
-                    resultsentence = controlBackup.ReadSpecificConnectionAttributes(brokerContents, this.WorkspaceSelected);
-                    if (resultsentence != string.Empty)
+                    connectionText = controlBackup.ReadSpecificConnectionAttributes(brokerContents, this.WorkspaceSelected);
+                    if (connectionText != string.Empty)
                     {
-                        conn.ConnectionString = resultsentence;
+                        conn.ConnectionString = connectionText;
                         dataBase.OpenDBConnection(ref conn, ref errormessage, ref lerror);
                     }
                     else
@@ -154,40 +154,40 @@ namespace JalbeRa
                     try
                     {
 
-                        // The folder is emptied first because the whole folder, not the list, is
+                        // The folder is emptied first because the whole folder, not filesToZip, is
                         // zipped, so leftover files would end up in the archive.
                         manageFiles.DeleteDirectory(folderPath);
                         manageFiles.CreateDirectory(folderPath);
-                        sentence = sQLSentences.SelectSQLServerVersion();
+                        sentence = sqlSentences.SelectSQLServerVersion();
                         dataBase.GetOneValue(ref conn, sentence, ref txtVersion, ref errormessage, ref lerror);
                         // Keeps the version text up to and including the first ")". If there is no
                         // ")", IndexOf gives -1 and the result is empty.
                         txtVersion = txtVersion.Substring(0, txtVersion.IndexOf(")", 0) + 1);
                         this.TXTLOG.Text = TXTLOG.Text + "Filename = " + Path.GetFileNameWithoutExtension(this.BackupFileSelected) + Environment.NewLine + "DBMS info: Name = " + txtVersion + Environment.NewLine + "===============================================================================" + Environment.NewLine + "Starting backup of workspace. " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss");
                         base.Refresh();
-                        // Each table below opens its own connection from resultsentence, which by
+                        // Each table below opens its own connection from connectionText, which by
                         // now holds whichever string connected: the Broker.ini one or the
                         // Workspace.udl fallback.
                         dataBase.CloseDBConnection(ref conn, ref errormessage, ref lerror);
                         this.progressBar1.Visible = true;
                         this.progressBar1.Value = 10;
-                        long num = 1L;
+                        long affinityBackup = 1L;
                         Process currentProcess = Process.GetCurrentProcess();
                         // The original affinity is kept here and put back once the exports and zip
                         // are done.
-                        num = (long)currentProcess.ProcessorAffinity;
+                        affinityBackup = (long)currentProcess.ProcessorAffinity;
                         currentProcess.ProcessorAffinity = (IntPtr)this.SelectCores();
                         if (lerror == 0)
                         {
 
-                            SqlConnection conn2 = new SqlConnection(resultsentence);
+                            SqlConnection conn2 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn2, ref errormessage, ref lerror);
                             DataTable dataTable2 = new DataTable();
-                            sentence = sQLSentences.SelectDisplayNameToOid();
+                            sentence = sqlSentences.SelectDisplayNameToOid();
                             dataBase.GetDBData(ref conn2, ref dataTable2, sentence, ref errormessage, ref lerror);
                             if (lerror == 0)
                             {
-                                list.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDisplayNameToOid").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
+                                filesToZip.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDisplayNameToOid").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                                 controlBackup.WriteToFile(dataTable2, folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDisplayNameToOid").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                             }
                             dataBase.CloseDBConnection(ref conn2, ref errormessage, ref lerror);
@@ -198,14 +198,14 @@ namespace JalbeRa
                         // by ref, so its result decides whether the next step runs.
                         if ((lerror == 0 || lerror == 9))
                         {
-                            SqlConnection conn3 = new SqlConnection(resultsentence);
+                            SqlConnection conn3 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn3, ref errormessage, ref lerror);
                             DataTable dataTable3 = new DataTable();
-                            sentence = sQLSentences.SelectOidToClassNames();
+                            sentence = sqlSentences.SelectOidToClassNames();
                             dataBase.GetDBData(ref conn3, ref dataTable3, sentence, ref errormessage, ref lerror);
                             if (lerror == 0)
                             {
-                                list.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableOidToClassNames").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
+                                filesToZip.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableOidToClassNames").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                                 controlBackup.WriteToFile(dataTable3, folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableOidToClassNames").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                             }
                             dataBase.CloseDBConnection(ref conn3, ref errormessage, ref lerror);
@@ -213,14 +213,14 @@ namespace JalbeRa
                         }
                         if ((lerror == 0 || lerror == 9))
                         {
-                            SqlConnection conn4 = new SqlConnection(resultsentence);
+                            SqlConnection conn4 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn4, ref errormessage, ref lerror);
                             DataTable dataTable4 = new DataTable();
-                            sentence = sQLSentences.SelectABEAttributes();
+                            sentence = sqlSentences.SelectABEAttributes();
                             dataBase.GetDBData(ref conn4, ref dataTable4, sentence, ref errormessage, ref lerror);
                             if (lerror == 0)
                             {
-                                list.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableAttibutesFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
+                                filesToZip.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableAttibutesFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                                 controlBackup.WriteToFile(dataTable4, folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableAttibutesFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                             }
                             dataBase.CloseDBConnection(ref conn4, ref errormessage, ref lerror);
@@ -228,14 +228,14 @@ namespace JalbeRa
                         }
                         if ((lerror == 0 || lerror == 9))
                         {
-                            SqlConnection conn5 = new SqlConnection(resultsentence);
+                            SqlConnection conn5 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn5, ref errormessage, ref lerror);
                             DataTable dataTable5 = new DataTable();
-                            sentence = sQLSentences.SelectABEDatumOverflow();
+                            sentence = sqlSentences.SelectABEDatumOverflow();
                             dataBase.GetDBData(ref conn5, ref dataTable5, sentence, ref errormessage, ref lerror);
                             if (lerror == 0)
                             {
-                                list.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumOverflowFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
+                                filesToZip.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumOverflowFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                                 controlBackup.WriteToFile(dataTable5, folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumOverflowFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                             }
                             dataBase.CloseDBConnection(ref conn5, ref errormessage, ref lerror);
@@ -243,14 +243,14 @@ namespace JalbeRa
                         }
                         if ((lerror == 0 || lerror == 9))
                         {
-                            SqlConnection conn6 = new SqlConnection(resultsentence);
+                            SqlConnection conn6 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn6, ref errormessage, ref lerror);
                             DataTable dataTable6 = new DataTable();
-                            sentence = sQLSentences.SelectABEDatumBlob();
+                            sentence = sqlSentences.SelectABEDatumBlob();
                             dataBase.GetDBData(ref conn6, ref dataTable6, sentence, ref errormessage, ref lerror);
                             if (lerror == 0)
                             {
-                                list.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumBlobFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
+                                filesToZip.Add(folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumBlobFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim());
                                 // The blob table is written with a different writer that also gets
                                 // the temporary folder and the open connection.
                                 controlBackup.WriteToFileByte(dataTable6, folderPath + "\\" + ConfigurationParameters.EnvironmentParameter("TableDatumBlobFilename").Trim() + ConfigurationParameters.EnvironmentParameter("BackupTableExtension").Trim(), folderPath + "\\", ref conn6);
@@ -284,7 +284,7 @@ namespace JalbeRa
                             this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "Error " + errormessage + Environment.NewLine + "===============================================================================";
                             this.progressBar1.Visible = false;
                         }
-                        currentProcess.ProcessorAffinity = (IntPtr)num;
+                        currentProcess.ProcessorAffinity = (IntPtr)affinityBackup;
                         // Attributes are reset to normal before the temporary folder is removed.
                         manageFiles.ChangeAttributeNormal(folderPath);
                         manageFiles.DeleteDirectory(folderPath);

@@ -140,8 +140,8 @@ namespace JalbeRa
             // selected.
             string workspace = WORKSPACESELECTION.Text;
             this.Hide();
-            BACKUPTO xfooBackup = new BACKUPTO(workspace, "");
-            xfooBackup.Show();
+            BACKUPTO backupTo = new BACKUPTO(workspace, "");
+            backupTo.Show();
 
         }
         /// <summary>

@@ -51,7 +51,7 @@ namespace JalbeRa
             BackupFileExtension = ConfigurationParameters.EnvironmentParameter("BackupFileExtension").Trim();
         }
 
-        private void BROWSEWORKSPACE_Click(object sender, EventArgs e)
+        private void BROWSEBACKUP_Click(object sender, EventArgs e)
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Title = "Restore from";
@@ -70,8 +70,8 @@ namespace JalbeRa
             // whole application.
             Hide();
             // The current text is handed back, so the previous step keeps the file the user chose.
-            RESTOREDATA rESTOREDATA = new RESTOREDATA(WorkspacePathSelected, BackupFile.Text);
-            rESTOREDATA.Show();
+            RESTOREDATA restoreData = new RESTOREDATA(WorkspacePathSelected, BackupFile.Text);
+            restoreData.Show();
         }
         private void RESTORECANCEL_Click(object sender, EventArgs e)
         {
@@ -213,7 +213,7 @@ namespace JalbeRa
             this.BROWSEBACKUP.TabIndex = 8;
             this.BROWSEBACKUP.Text = "Browse...";
             this.BROWSEBACKUP.UseVisualStyleBackColor = true;
-            this.BROWSEBACKUP.Click += new System.EventHandler(this.BROWSEWORKSPACE_Click);
+            this.BROWSEBACKUP.Click += new System.EventHandler(this.BROWSEBACKUP_Click);
             // 
             // BackupFile
             // 

@@ -213,7 +213,7 @@ namespace JalbeRa
             string TablePackages = ConfigurationParameters.EnvironmentParameter("Packages").Trim();
             string TableStockpileView = ConfigurationParameters.EnvironmentParameter("StockpileViewTabs").Trim();
             string TableBridge = ConfigurationParameters.EnvironmentParameter("Bridge").Trim();
-            string TableDataSandBox = ConfigurationParameters.EnvironmentParameter("Symbols").Trim();
+            string TableSymbols = ConfigurationParameters.EnvironmentParameter("Symbols").Trim();
             string TableDataSheet = ConfigurationParameters.EnvironmentParameter("Datasheets").Trim();
 			
 			ManageFiles Controller = new ManageFiles();
@@ -275,9 +275,9 @@ namespace JalbeRa
                     progressBar1.Visible = true;
                     this.progressBar1.Value = 10;
 
-                    long SelectedCores = (long)1;
+                    long OriginalAffinity = (long)1;
                     Process myProc = Process.GetCurrentProcess();
-                    SelectedCores = (long)myProc.ProcessorAffinity;
+                    OriginalAffinity = (long)myProc.ProcessorAffinity;
                     myProc.ProcessorAffinity = (IntPtr)(SelectCores());
 
                     ZipFile.ExtractToDirectory(BackupFileName, TemporaryRestoreDir);
@@ -330,7 +330,7 @@ namespace JalbeRa
 						}
                        
                         //Revert to original number of cores
-                        myProc.ProcessorAffinity = (IntPtr)SelectedCores;
+                        myProc.ProcessorAffinity = (IntPtr)OriginalAffinity;
 
                         this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "The Workspace Restore has successfully completed " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss") + Environment.NewLine + "================================================================================";
                         this.Refresh();

@@ -102,12 +102,12 @@ namespace JalbeRa
         /// </summary>
         public void makeRestore()
         {
-            string Indicator = string.Empty;
+            string SentenceSQLVersion = string.Empty;
             string Message = string.Empty;
             string SentenceActiveLogIns = string.Empty;
             string ErrorString = string.Empty;
             string pathTemporaryFolder = (ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath")).Trim();
-            string pathTabulInfoReferenc = (ConfigurationParameters.EnvironmentParameter("TemporaryRestoreLibraries")).Trim();
+            string pathTemporaryLibraries = (ConfigurationParameters.EnvironmentParameter("TemporaryRestoreLibraries")).Trim();
             int pError = -1;
 
             //Se obtiene la información del broker.ini
@@ -208,8 +208,8 @@ namespace JalbeRa
                 {
 
                     //Se obtiene la version de la base de datos
-                    Indicator = RestoreSentences.SelectSQLServerVersion();
-                    RestoreDatabase.GetOneValue(ref SQLConnection, Indicator, ref FieldValue, ref ErrorString, ref pError);
+                    SentenceSQLVersion = RestoreSentences.SelectSQLServerVersion();
+                    RestoreDatabase.GetOneValue(ref SQLConnection, SentenceSQLVersion, ref FieldValue, ref ErrorString, ref pError);
                     FieldValue = FieldValue.Substring(0, FieldValue.IndexOf(")", 0) + 1);
 
 
