@@ -101,7 +101,7 @@ namespace JalbeRa
             // Only OK replaces the text; cancelling keeps the previous path.
             if (SaveDialog.ShowDialog() == DialogResult.OK)
             {
-                BackupFile.Text = SaveDialog.FileName.ToString();
+                BackupFile.Text = SaveDialog.FileName;
                 BACKUPRESTORENEXT.Enabled = true;
             }
             SaveDialog.Dispose();

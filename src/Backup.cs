@@ -63,7 +63,7 @@ namespace JalbeRa
         /// </summary>
         private void RESTOREPREVIOUS_Click(object sender, EventArgs e)
         {
-            base.Hide();
+            this.Hide();
             BACKUPTO backupTo = new BACKUPTO(this.WorkspaceSelected, this.BackupFileSelected);
             backupTo.Show();
         }
@@ -96,7 +96,6 @@ namespace JalbeRa
             int lerror = 0;
             string errormessage = string.Empty;
             string connectionText = string.Empty;
-            DataTable dataTable = new DataTable();
             string sentence = string.Empty;
             string txtVersion = string.Empty;
             List<string> filesToZip = new List<string>();
@@ -132,7 +131,7 @@ namespace JalbeRa
                     // txtVersion is still empty at this point, so the DBMS name line is blank in
                     // this message.
                     this.TXTLOG.Text = "Filename = " + Path.GetFileNameWithoutExtension(this.BackupFileSelected) + Environment.NewLine + "DBMS info: Name = " + txtVersion + Environment.NewLine + "===============================================================================" + Environment.NewLine + "Connection to DB with Broker.ini configuration failed. Retrying with Workspace.udl configuration. " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss") + Environment.NewLine + "===============================================================================" + Environment.NewLine;
-                    base.Refresh();
+                    this.Refresh();
                     // Fallback attempt: the same connection object is reused with the
                     // Workspace.udl attributes.
                     connectionText = controlBackup.ReadSpecificConnectionAttributes(brokerContents, this.WorkspaceSelected);
@@ -164,7 +163,7 @@ namespace JalbeRa
                         // ")", IndexOf gives -1 and the result is empty.
                         txtVersion = txtVersion.Substring(0, txtVersion.IndexOf(")", 0) + 1);
                         this.TXTLOG.Text = TXTLOG.Text + "Filename = " + Path.GetFileNameWithoutExtension(this.BackupFileSelected) + Environment.NewLine + "DBMS info: Name = " + txtVersion + Environment.NewLine + "===============================================================================" + Environment.NewLine + "Starting backup of workspace. " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss");
-                        base.Refresh();
+                        this.Refresh();
                         // Each table below opens its own connection from connectionText, which by
                         // now holds whichever string connected: the Broker.ini one or the
                         // Workspace.udl fallback.
@@ -196,7 +195,7 @@ namespace JalbeRa
                         // Each later export runs when lerror is 0 or 9, but its file is written
                         // only when the read leaves lerror at 0. The close call also takes lerror
                         // by ref, so its result decides whether the next step runs.
-                        if ((lerror == 0 || lerror == 9))
+                        if (lerror == 0 || lerror == 9)
                         {
                             SqlConnection conn3 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn3, ref errormessage, ref lerror);
@@ -211,7 +210,7 @@ namespace JalbeRa
                             dataBase.CloseDBConnection(ref conn3, ref errormessage, ref lerror);
                             conn3.Dispose();
                         }
-                        if ((lerror == 0 || lerror == 9))
+                        if (lerror == 0 || lerror == 9)
                         {
                             SqlConnection conn4 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn4, ref errormessage, ref lerror);
@@ -226,7 +225,7 @@ namespace JalbeRa
                             dataBase.CloseDBConnection(ref conn4, ref errormessage, ref lerror);
                             conn4.Dispose();
                         }
-                        if ((lerror == 0 || lerror == 9))
+                        if (lerror == 0 || lerror == 9)
                         {
                             SqlConnection conn5 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn5, ref errormessage, ref lerror);
@@ -241,7 +240,7 @@ namespace JalbeRa
                             dataBase.CloseDBConnection(ref conn5, ref errormessage, ref lerror);
                             conn5.Dispose();
                         }
-                        if ((lerror == 0 || lerror == 9))
+                        if (lerror == 0 || lerror == 9)
                         {
                             SqlConnection conn6 = new SqlConnection(connectionText);
                             dataBase.OpenDBConnection(ref conn6, ref errormessage, ref lerror);
@@ -272,7 +271,7 @@ namespace JalbeRa
                             // the archive.
                             ZipFile.CreateFromDirectory(folderPath, this.BackupFileSelected, CompressionLevel.Optimal, false);
                             this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "The Workspace Backup has successfully completed " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss") + Environment.NewLine + "===============================================================================";
-                            base.Refresh();
+                            this.Refresh();
                             this.progressBar1.Value = 100;
                             // This blocks the UI thread for 3 seconds so the full bar stays
                             // visible before it is hidden.
@@ -316,7 +315,7 @@ namespace JalbeRa
         private void CLEARTRACE_Click(object sender, EventArgs e)
         {
             this.TXTLOG.Text = string.Empty;
-            base.Refresh();
+            this.Refresh();
         }
 
         private void COPYTRACE_Click(object sender, EventArgs e)
@@ -399,7 +398,7 @@ namespace JalbeRa
             this.progressBar1 = new System.Windows.Forms.ProgressBar();
             this.helpbutton = new System.Windows.Forms.Button();
             this.helpProvider1 = new System.Windows.Forms.HelpProvider();
-            base.SuspendLayout();
+            this.SuspendLayout();
             this.COPYTRACE.Font = new System.Drawing.Font("Microsoft Sans Serif", 8.25f, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             this.COPYTRACE.Location = new System.Drawing.Point(98, 12);
             this.COPYTRACE.Name = "COPYTRACE";
@@ -463,30 +462,30 @@ namespace JalbeRa
             this.helpbutton.UseVisualStyleBackColor = false;
             this.helpbutton.Click += new System.EventHandler(this.helpbutton_Click);
             this.helpProvider1.HelpNamespace = "C:\\ABEDesktopCode\\DesignSuite\\Trunk\\Source\\DataServices\\JalbeRa\\Resources\\backupandrestore.chm";
-            base.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
-            base.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6f, 13f);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.BackColor = System.Drawing.Color.Gainsboro;
-            base.ClientSize = new System.Drawing.Size(444, 241);
-            base.Controls.Add(this.helpbutton);
-            base.Controls.Add(this.progressBar1);
-            base.Controls.Add(this.COPYTRACE);
-            base.Controls.Add(this.CLEARTRACE);
-            base.Controls.Add(this.TXTLOG);
-            base.Controls.Add(this.RESTOREPREVIOUS);
-            base.Controls.Add(this.RESTOREEXIT);
-            base.Controls.Add(this.EXECUTERESTORE);
-            base.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            base.Icon = ((System.Drawing.Icon)(componentResourceManager.GetObject("$this.Icon")));
-            base.MaximizeBox = false;
-            base.MinimizeBox = false;
-            base.Name = "Backup";
-            base.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+            this.ClientSize = new System.Drawing.Size(444, 241);
+            this.Controls.Add(this.helpbutton);
+            this.Controls.Add(this.progressBar1);
+            this.Controls.Add(this.COPYTRACE);
+            this.Controls.Add(this.CLEARTRACE);
+            this.Controls.Add(this.TXTLOG);
+            this.Controls.Add(this.RESTOREPREVIOUS);
+            this.Controls.Add(this.RESTOREEXIT);
+            this.Controls.Add(this.EXECUTERESTORE);
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+            this.Icon = ((System.Drawing.Icon)(componentResourceManager.GetObject("$this.Icon")));
+            this.MaximizeBox = false;
+            this.MinimizeBox = false;
+            this.Name = "Backup";
+            this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "Backup & Restore Utility";
-            base.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Backup_FormClosed);
-            base.Load += new System.EventHandler(this.Backup_Load);
-            base.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.Backup_HelpRequested);
-            base.ResumeLayout(false);
-            base.PerformLayout();
+            this.FormClosed += new System.Windows.Forms.FormClosedEventHandler(this.Backup_FormClosed);
+            this.Load += new System.EventHandler(this.Backup_Load);
+            this.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.Backup_HelpRequested);
+            this.ResumeLayout(false);
+            this.PerformLayout();
         }
     }
 }

@@ -76,11 +76,11 @@ namespace JalbeRa
                         // The match ignores case and surrounding spaces. An empty
                         // SelectedWorkspace never matches, so WorkspaceIndex keeps its prior
                         // value, which is 0 by default.
-                        if (this.SelectedWorkspace.Trim().Length != 0 && this.SelectedWorkspace.Trim().ToUpper() == ws.Name.ToString().Trim().ToUpper())
+                        if (this.SelectedWorkspace.Trim().Length != 0 && this.SelectedWorkspace.Trim().ToUpper() == ws.Name.Trim().ToUpper())
                         {
                             this.WorkspaceIndex = ws.Index;
                         }
-                        this.WORKSPACESELECTION.Items.Add(ws.Name.ToString());
+                        this.WORKSPACESELECTION.Items.Add(ws.Name);
                     }
                     // ws.Index is used as the combo position, so it must be from 0 to Count-1. Any
                     // other value throws, and the catch below handles it.

@@ -17,7 +17,7 @@ namespace JalbeRa
         static extern IntPtr GetConsoleWindow();
 
         [DllImport("user32.dll")]
-        static extern bool ShowWindow(IntPtr hwprt, int cmdShow);
+        static extern bool ShowWindow(IntPtr hWnd, int cmdShow);
 
 
         /// <summary>
@@ -26,9 +26,6 @@ namespace JalbeRa
         [STAThread]
         static void Main(string[] args)
         {
-
-            int hilo;
-            hilo = System.Environment.CurrentManagedThreadId;
 
             IntPtr console =GetConsoleWindow();
             
@@ -84,7 +81,7 @@ namespace JalbeRa
                 // "backup" starts a backup.
                 if (args[0].ToUpper().Contains("BACKUP"))
             {
-                backupCmd AZBCMD = new backupCmd(args);
+                new backupCmd(args);
                 return;
             }
             if(args[0].ToUpper().Contains("RESTORE"))

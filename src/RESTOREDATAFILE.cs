@@ -59,7 +59,7 @@ namespace JalbeRa
             openFileDialog.InitialDirectory = WorkSpacePath;
             if (openFileDialog.ShowDialog() == DialogResult.OK)
             {
-                BackupFile.Text = openFileDialog.FileName.ToString();
+                BackupFile.Text = openFileDialog.FileName;
                 BACKUPRESTORENEXT.Enabled = true;
             }
             openFileDialog.Dispose();

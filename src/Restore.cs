@@ -175,7 +175,7 @@ namespace JalbeRa
             else
             {
                 this.ErrorMessage = "Missing information to connect to Workspace database for writting restore information";
-                this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "Error " + this.ErrorMessage + Environment.NewLine + "==============================================================================="; ;
+                this.TXTLOG.Text = this.TXTLOG.Text + Environment.NewLine + "Error " + this.ErrorMessage + Environment.NewLine + "===============================================================================";
             }
         }
 
@@ -275,10 +275,10 @@ namespace JalbeRa
                     progressBar1.Visible = true;
                     this.progressBar1.Value = 10;
 
-                    long OriginalAffinity = (long)1;
+                    long OriginalAffinity = 1;
                     Process myProc = Process.GetCurrentProcess();
                     OriginalAffinity = (long)myProc.ProcessorAffinity;
-                    myProc.ProcessorAffinity = (IntPtr)(SelectCores());
+                    myProc.ProcessorAffinity = (IntPtr)SelectCores();
 
                     ZipFile.ExtractToDirectory(BackupFileName, TemporaryRestoreDir);
                     this.progressBar1.Value = 20;
@@ -501,9 +501,9 @@ namespace JalbeRa
 			string SQLSentence = string.Empty;
 			string BinaryName = string.Empty;
 			string BulkInsertSentenceBlob = string.Empty;
-            string BinaryFileExtension = ConfigurationParameters.EnvironmentParameter("BinaryFileExtension").ToString();
-            string TemporaryRestorePath = ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath").ToString();
-			string BinaryASCIIFieldSeparator = Convert.ToString((char)(Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparatorBlob").ToString())));
+            string BinaryFileExtension = ConfigurationParameters.EnvironmentParameter("BinaryFileExtension");
+            string TemporaryRestorePath = ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath");
+			string BinaryASCIIFieldSeparator = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparatorBlob")));
 
 			BulkInsertSentenceBlob = pRestoreSentences.BulkInsertBlobData();
 
@@ -515,13 +515,13 @@ namespace JalbeRa
                     {
                         string[] words = ReadLine.Split(Convert.ToChar(BinaryASCIIFieldSeparator.Trim()));
 
-                        BinaryName = "Binary" + words[0].ToString().Trim() + "_" + words[1].ToString().Trim() + BinaryFileExtension;
+                        BinaryName = "Binary" + words[0].Trim() + "_" + words[1].Trim() + BinaryFileExtension;
                         ReadBinaryFile(TemporaryRestorePath + "\\" + BinaryName, ref Datum);
 
                         SqlCommand Command = new SqlCommand(BulkInsertSentenceBlob, SQLConnection);
                         Command.CommandType = CommandType.Text;
-                        Command.Parameters.Add(FieldName1, System.Data.SqlDbType.Int, FieldName1.Length).Value = Convert.ToInt32(words[0].ToString());
-                        Command.Parameters.Add(FieldName2, System.Data.SqlDbType.Bit, FieldName2.Length).Value = Convert.ToInt16(words[1].ToString());
+                        Command.Parameters.Add(FieldName1, System.Data.SqlDbType.Int, FieldName1.Length).Value = Convert.ToInt32(words[0]);
+                        Command.Parameters.Add(FieldName2, System.Data.SqlDbType.Bit, FieldName2.Length).Value = Convert.ToInt16(words[1]);
                         Command.Parameters.Add(FieldName3, System.Data.SqlDbType.VarBinary, Datum.Length).Value = Datum;
                         Command.ExecuteNonQuery();
                         Command.Dispose();

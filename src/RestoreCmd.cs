@@ -106,8 +106,8 @@ namespace JalbeRa
             string Message = string.Empty;
             string SentenceActiveLogIns = string.Empty;
             string ErrorString = string.Empty;
-            string pathTemporaryFolder = (ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath")).Trim();
-            string pathTemporaryLibraries = (ConfigurationParameters.EnvironmentParameter("TemporaryRestoreLibraries")).Trim();
+            string pathTemporaryFolder = ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath").Trim();
+            string pathTemporaryLibraries = ConfigurationParameters.EnvironmentParameter("TemporaryRestoreLibraries").Trim();
             int pError = -1;
 
             //Se obtiene la información del broker.ini
@@ -388,7 +388,7 @@ namespace JalbeRa
                     while ((lineText = readStream.ReadLine()) != null)
                     {
                         //se invoca el metodo a llamar segun la variable methodName y se le debe mandar el parametro dentro de un objeto  
-                        line2update = Convert.ToString(typeof(SQLSentences).GetMethod(methodName).Invoke(pRestoreSentences, new string[] { lineText })); ;
+                        line2update = Convert.ToString(typeof(SQLSentences).GetMethod(methodName).Invoke(pRestoreSentences, new string[] { lineText }));
 
                         if (line2update.Trim() == "ErrorTransaction")
                         {
@@ -468,9 +468,9 @@ namespace JalbeRa
             string lineText = string.Empty;
             string fullPathBinaryFile = string.Empty;
             string commandText = string.Empty;
-            string binaryFileExtention = ConfigurationParameters.EnvironmentParameter("BinaryFileExtension").ToString();
-            string temporaryRestorePath = ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath").ToString();
-            string ASCIIFieldSeparatorBlob = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparatorBlob").ToString()));
+            string binaryFileExtention = ConfigurationParameters.EnvironmentParameter("BinaryFileExtension");
+            string temporaryRestorePath = ConfigurationParameters.EnvironmentParameter("TemporaryRestorePath");
+            string ASCIIFieldSeparatorBlob = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparatorBlob")));
 
             commandText = pRestoreSentences.BulkInsertBlobData();
 
@@ -483,15 +483,15 @@ namespace JalbeRa
                         string[] pRow = lineText.Split(Convert.ToChar(ASCIIFieldSeparatorBlob.Trim()));
 
                         //Enviar la info a la base de datos
-                        fullPathBinaryFile = "Binary" + pRow[0].ToString().Trim() + "_" + pRow[1].ToString().Trim() + binaryFileExtention;
+                        fullPathBinaryFile = "Binary" + pRow[0].Trim() + "_" + pRow[1].Trim() + binaryFileExtention;
                         ReadBinaryFile(temporaryRestorePath + "\\" + fullPathBinaryFile, ref buffer);
 
                         SqlCommand sqlcommand = new SqlCommand(commandText, SQLConnection)
                         {
                             CommandType = System.Data.CommandType.Text
                         };
-                        sqlcommand.Parameters.Add(paramBlobID, System.Data.SqlDbType.Int, paramBlobID.Length).Value = Convert.ToInt32(pRow[0].ToString());
-                        sqlcommand.Parameters.Add(paramInUSe, System.Data.SqlDbType.Bit, paramInUSe.Length).Value = Convert.ToInt16(pRow[1].ToString());
+                        sqlcommand.Parameters.Add(paramBlobID, System.Data.SqlDbType.Int, paramBlobID.Length).Value = Convert.ToInt32(pRow[0]);
+                        sqlcommand.Parameters.Add(paramInUSe, System.Data.SqlDbType.Bit, paramInUSe.Length).Value = Convert.ToInt16(pRow[1]);
                         sqlcommand.Parameters.Add(paramDatum, System.Data.SqlDbType.VarBinary, buffer.Length).Value = buffer;
 
                         sqlcommand.ExecuteNonQuery();

@@ -329,7 +329,7 @@ namespace JalbeRa
                         // The current mask is saved here so it can be given back to the process
                         // once the archive is written.
                         long AffinityBackup = 1;
-                        Process ActualProcess = System.Diagnostics.Process.GetCurrentProcess();
+                        Process ActualProcess = Process.GetCurrentProcess();
                         AffinityBackup = (long)ActualProcess.ProcessorAffinity;
                         // Narrows the process to the core chosen by SelectCores for the duration
                         // of the table exports and zipping.

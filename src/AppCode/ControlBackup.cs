@@ -187,7 +187,7 @@ namespace JalbeRa.AppCode
             string sWorkspaceFolder = string.Empty;
 
             //Get the main folder of the workspace
-            sWorkspaceFolder = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("WorkSpaces").ToString().Trim()).ValueVariable;
+            sWorkspaceFolder = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("WorkSpaces").Trim()).ValueVariable;
 
             // Ensures a trailing backslash before appending the workspace name, so the two are not
             // run together.
@@ -283,9 +283,9 @@ namespace JalbeRa.AppCode
             string sAdminPassword;
             string sConnectionString;
 
-            sServerName = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerName").ToString().Trim()).ValueVariable;
-            sAdminUsername = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminUserName").ToString().Trim()).ValueVariable;
-            sAdminPassword = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminPassword").ToString().Trim()).ValueVariable;
+            sServerName = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerName").Trim()).ValueVariable;
+            sAdminUsername = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminUserName").Trim()).ValueVariable;
+            sAdminPassword = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminPassword").Trim()).ValueVariable;
 
             if (string.IsNullOrEmpty(sServerName.Trim()) || string.IsNullOrEmpty(sAdminUsername.Trim()) || string.IsNullOrEmpty(sAdminPassword.Trim()))
             {
@@ -307,10 +307,10 @@ namespace JalbeRa.AppCode
         {
   
             //Get the base path of the folder for plans, configurations and documents
-            ws.WorkspaceFolder = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaces").ToString().Trim()).ValueVariable;
+            ws.WorkspaceFolder = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaces").Trim()).ValueVariable;
 
             //Get the base path of the folder that have the compiled source
-            ws.LibrariesFolder = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaceLibraries").ToString().Trim()).ValueVariable;
+            ws.LibrariesFolder = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaceLibraries").Trim()).ValueVariable;
 
             //Fix the workspace path
             ws.WorkspaceFolder = Path.GetFullPath(ws.WorkspaceFolder.Trim());
@@ -335,9 +335,9 @@ namespace JalbeRa.AppCode
             string sAdminPassword;
             string sConnectionString;
 
-            sServerName = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OracleServiceName").ToString().Trim()).ValueVariable;
-            sAdminUsername = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OracleUserName").ToString().Trim()).ValueVariable;
-            sAdminPassword = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OraclePassword").ToString().Trim()).ValueVariable;
+            sServerName = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OracleServiceName").Trim()).ValueVariable;
+            sAdminUsername = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OracleUserName").Trim()).ValueVariable;
+            sAdminPassword = pBrokerIniData.First(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("OraclePassword").Trim()).ValueVariable;
 
             if (string.IsNullOrEmpty(sServerName.Trim()) || string.IsNullOrEmpty(sAdminUsername.Trim()) || string.IsNullOrEmpty(sAdminPassword.Trim()))
             {
@@ -362,7 +362,7 @@ namespace JalbeRa.AppCode
             string sWorkspaceDefault = string.Empty;
             string sWorkspaceINI = string.Empty;
 
-            sWorkspaceDefault = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaces").ToString().Trim()).ValueVariable;
+            sWorkspaceDefault = pBrokerIniData.First(x => x.NameVariable.Trim() == ConfigurationParameters.EnvironmentParameter("WorkSpaces").Trim()).ValueVariable;
             sWorkspaceINI = Path.GetFullPath(sWorkspaceDefault.Trim());
 
             // The backslash is added only if missing, so the path never holds a doubled separator

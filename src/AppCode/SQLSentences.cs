@@ -124,7 +124,7 @@ namespace JalbeRa.AppCode
         {
             Instruction = string.Empty;
 
-            string userDB = pBrokerIniContent.Where(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminUserName").ToString().Trim()).First().ValueVariable.Trim();
+            string userDB = pBrokerIniContent.Where(x => x.NameVariable == ConfigurationParameters.EnvironmentParameter("SQLServerAdminUserName").Trim()).First().ValueVariable.Trim();
             Instruction += "SELECT convert(varchar(10), number_of_connections) ";
             Instruction += "FROM( ";
             Instruction += "SELECT @@ServerName AS server,";
