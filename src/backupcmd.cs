@@ -232,8 +232,8 @@ namespace JalbeRa
             string tempPath = ConfigurationParameters.EnvironmentParameter("TemporaryBackupPath").Trim();
             List<string> filestoZip = new List<string>();
             string errorBuilder = string.Empty;
-            string auxiliarHelper = string.Empty;
-            string whereBuilder = string.Empty;
+            string sqlVersion = string.Empty;
+            string sentenceBuilder = string.Empty;
             int errornumber = 0;
 
             // In single mode a folder gets an archive name built from the workspace name, a path
@@ -315,12 +315,12 @@ namespace JalbeRa
                         #endregion
 
                         #region DBMSBackup
-                        whereBuilder = BackupSentences.SelectSQLServerVersion();
-                        BackupDatabase.GetOneValue(ref mssqlConnBackup, whereBuilder, ref auxiliarHelper, ref errorBuilder, ref errornumber);
+                        sentenceBuilder = BackupSentences.SelectSQLServerVersion();
+                        BackupDatabase.GetOneValue(ref mssqlConnBackup, sentenceBuilder, ref sqlVersion, ref errorBuilder, ref errornumber);
                         // Keeps the server version text up to and including the first ")", so
                         // "Name (X) more text" becomes "Name (X)". If there is no ")", IndexOf
                         // returns -1 and the result is an empty string.
-                        auxiliarHelper = auxiliarHelper.Substring(0, auxiliarHelper.IndexOf(")", 0) + 1);
+                        sqlVersion = sqlVersion.Substring(0, sqlVersion.IndexOf(")", 0) + 1);
                         infoBuilder = "Starting backup of workspace. " + DateTime.Now.ToString("dddd, dd MMMM yyyy HH:mm:ss");
                         BackupDatabase.CloseDBConnection(ref mssqlConnBackup, ref errorBuilder, ref errornumber);
 
@@ -344,8 +344,8 @@ namespace JalbeRa
                             BackupDatabase.OpenDBConnection(ref mssqlConnBackup1, ref errorBuilder, ref errornumber);
 
                             DataTable tableBackup = new DataTable();
-                            whereBuilder = BackupSentences.SelectDisplayNameToOid();
-                            BackupDatabase.GetDBData(ref mssqlConnBackup1, ref tableBackup, whereBuilder, ref errorBuilder, ref errornumber);
+                            sentenceBuilder = BackupSentences.SelectDisplayNameToOid();
+                            BackupDatabase.GetDBData(ref mssqlConnBackup1, ref tableBackup, sentenceBuilder, ref errorBuilder, ref errornumber);
 
                             if (errornumber == 0)
                             {
@@ -368,8 +368,8 @@ namespace JalbeRa
                             BackupDatabase.OpenDBConnection(ref mssqlConnBackup2, ref errorBuilder, ref errornumber);
 
                             DataTable tableBackup = new DataTable();
-                            whereBuilder = BackupSentences.SelectOidToClassNames();
-                            BackupDatabase.GetDBData(ref mssqlConnBackup2, ref tableBackup, whereBuilder, ref errorBuilder, ref errornumber);
+                            sentenceBuilder = BackupSentences.SelectOidToClassNames();
+                            BackupDatabase.GetDBData(ref mssqlConnBackup2, ref tableBackup, sentenceBuilder, ref errorBuilder, ref errornumber);
 
                             if (errornumber == 0)
                             {
@@ -389,8 +389,8 @@ namespace JalbeRa
                             BackupDatabase.OpenDBConnection(ref mssqlConnBackup3, ref errorBuilder, ref errornumber);
 
                             DataTable tableBackup = new DataTable();
-                            whereBuilder = BackupSentences.SelectABEAttributes();
-                            BackupDatabase.GetDBData(ref mssqlConnBackup3, ref tableBackup, whereBuilder, ref errorBuilder, ref errornumber);
+                            sentenceBuilder = BackupSentences.SelectABEAttributes();
+                            BackupDatabase.GetDBData(ref mssqlConnBackup3, ref tableBackup, sentenceBuilder, ref errorBuilder, ref errornumber);
 
                             if (errornumber == 0)
                             {
@@ -410,8 +410,8 @@ namespace JalbeRa
                             BackupDatabase.OpenDBConnection(ref mssqlConnBackup4, ref errorBuilder, ref errornumber);
 
                             DataTable tableBackup = new DataTable();
-                            whereBuilder = BackupSentences.SelectABEDatumOverflow();
-                            BackupDatabase.GetDBData(ref mssqlConnBackup4, ref tableBackup, whereBuilder, ref errorBuilder, ref errornumber);
+                            sentenceBuilder = BackupSentences.SelectABEDatumOverflow();
+                            BackupDatabase.GetDBData(ref mssqlConnBackup4, ref tableBackup, sentenceBuilder, ref errorBuilder, ref errornumber);
 
                             if (errornumber == 0)
                             {
@@ -431,8 +431,8 @@ namespace JalbeRa
                             BackupDatabase.OpenDBConnection(ref mssqlConnBackup5, ref errorBuilder, ref errornumber);
 
                             DataTable tableBackup = new DataTable();
-                            whereBuilder = BackupSentences.SelectABEDatumBlob();
-                            BackupDatabase.GetDBData(ref mssqlConnBackup5, ref tableBackup, whereBuilder, ref errorBuilder, ref errornumber);
+                            sentenceBuilder = BackupSentences.SelectABEDatumBlob();
+                            BackupDatabase.GetDBData(ref mssqlConnBackup5, ref tableBackup, sentenceBuilder, ref errorBuilder, ref errornumber);
 
                             if (errornumber == 0)
                             {

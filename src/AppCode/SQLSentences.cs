@@ -19,7 +19,7 @@ namespace JalbeRa.AppCode
         string FieldSeparatorBlob = string.Empty;
         string SingleQuoteReplace = string.Empty;
         string ASCIISingleQuote = string.Empty;
-        string ASCCIISingleQuoteReplace = string.Empty;
+        string ASCIISingleQuoteReplace = string.Empty;
         string ASCIIEnter = string.Empty;
         string ASCIIEnterReplace = string.Empty;
         string EnterReplace = string.Empty;
@@ -100,7 +100,7 @@ namespace JalbeRa.AppCode
             FieldSeparator = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparator").Trim()));
             FieldSeparatorBlob = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("ASCIIFieldSeparatorBlob").Trim()));
             SingleQuoteReplace = Convert.ToString((char)Convert.ToInt16(ConfigurationParameters.EnvironmentParameter("SingleQuoteReplace").Trim()));
-            ASCCIISingleQuoteReplace = ConfigurationParameters.EnvironmentParameter("SingleQuoteReplace").Trim();
+            ASCIISingleQuoteReplace = ConfigurationParameters.EnvironmentParameter("SingleQuoteReplace").Trim();
             ASCIISingleQuote = ConfigurationParameters.EnvironmentParameter("ASCIISingleQuote").Trim();
             ASCIIEnterReplace = ConfigurationParameters.EnvironmentParameter("EnterReplace").Trim();
             ASCIIEnter = ConfigurationParameters.EnvironmentParameter("ASCIIEnter").Trim();
