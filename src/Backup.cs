@@ -388,7 +388,7 @@ namespace JalbeRa
 
         private void InitializeComponent()
         {
-            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(Backup));
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Backup));
             this.COPYTRACE = new System.Windows.Forms.Button();
             this.CLEARTRACE = new System.Windows.Forms.Button();
             this.TXTLOG = new System.Windows.Forms.TextBox();
@@ -475,7 +475,7 @@ namespace JalbeRa
             this.Controls.Add(this.RESTOREEXIT);
             this.Controls.Add(this.EXECUTERESTORE);
             this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
-            this.Icon = ((System.Drawing.Icon)(componentResourceManager.GetObject("$this.Icon")));
+            this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.MaximizeBox = false;
             this.MinimizeBox = false;
             this.Name = "Backup";
